@@ -101,7 +101,7 @@ public partial class PayReceive : System.Web.UI.Page
                         {
                             int boid = DataConverter.CLng(dr["id"]);
                             string content = " Paymentstatus=1";
-                            orderBll.UpOrderinfo(content, boid);
+                            buserorderlist.UpOrderinfo(content, boid);
                         }
 
                         tip.Text = (v_oid + "已成功付款!");

@@ -1,0 +1,10 @@
+CREATE TABLE PayPlat(PayPlatID INTEGER PRIMARY KEY, MD5Key TEXT);
+CREATE TABLE Payment(PaymentID INTEGER PRIMARY KEY, PaymentNum TEXT, UserID INT, PayPlatID INT, Status INT, PlatformInfo TEXT, SuccessTime DATETIME);
+CREATE TABLE OrderList(id INTEGER PRIMARY KEY, OrderNo TEXT, Ordertype INT, Userid INT, Ordersamount REAL, Ordermessage TEXT, Paymentstatus INT DEFAULT 0, StateLogistics INT DEFAULT 0, OrderStatus INT DEFAULT 0);
+CREATE TABLE UserOrderList(id INTEGER PRIMARY KEY, OrderNo TEXT, Userid INT, Paymentstatus INT DEFAULT 0);
+CREATE TABLE UserInfo(UserID INTEGER PRIMARY KEY, UserPoint INT DEFAULT 0, DummyPurse REAL DEFAULT 0);
+CREATE TABLE Package(id INTEGER PRIMARY KEY, Ito REAL, Point INT);
+CREATE TABLE Order_PayLog(UserID INT, OrderID INT, PayMethod INT, PayMoney REAL, PayPlatID INT, Remind TEXT, AddTime DATETIME);
+CREATE TABLE Product(ID INTEGER PRIMARY KEY, Period INT);
+CREATE TABLE CartPro(ID INTEGER PRIMARY KEY, ProID INT, Pronum INT, EndTime DATETIME, Orderlistid INT);
+CREATE TABLE Order_LuckCode(ProID INT, OrderID INT, UserID INT, Code INT);
