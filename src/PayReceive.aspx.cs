@@ -70,7 +70,7 @@ public partial class PayReceive : System.Web.UI.Page
         //计算得出通知验证信息
         string md5string = v_oid + v_pstatus + v_amount + v_moneytype + md5p;
         md5string = FormsAuthentication.HashPasswordForStoringInConfigFile(md5string, "md5").ToUpper();
-        if (md5string == v_md5str)
+        if (!string.IsNullOrEmpty(md5p) && md5string == v_md5str)
         {
             mess.Visible = true;
             if (v_pstatus.Equals("20"))

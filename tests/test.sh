@@ -22,12 +22,12 @@ check() { if eval "$2"; then p=$((p+1)); else f=$((f+1)); echo "FAIL: $1"; fi; }
 q() { sqlite3 "$db" "$1"; }
 has() { grep -q "$1" "$tmp/page"; }
 post() { # PayID, v_oid, v_pstatus, extra query, signature (default: the right one)
-    sig=$(printf %s "$2${3}1CNYkey" | md5sum | cut -c1-32 | tr a-f A-F)
+    sig=$(printf %s "$2${3}1CNY${K-key}" | md5sum | cut -c1-32 | tr a-f A-F)
     curl -s -D "$tmp/head" -o "$tmp/page" "$url?PayID=$1$4" -d "v_oid=$2&v_pstatus=$3&v_amount=1&v_moneytype=CNY&v_md5str=${5:-$sig}"
 }
 months() { [ "$(q "SELECT strftime('%Y-%m',EndTime)=strftime('%Y-%m','now','localtime','start of month','+$2 months') FROM CartPro WHERE ID=$1")" = 1 ]; }
 post 5 O3 20 "" BAD
-check "1 forged notice" 'has 交易签名无效 && [ "$(q "SELECT SUM(Paymentstatus) FROM OrderList")" = 0 ]'
+check "1 forged notice" 'has 交易签名无效 && K= post 99 O3 20 && has 交易签名无效 && [ "$(q "SELECT SUM(Paymentstatus) FROM OrderList")" = 0 ]'
 post 5 O3 30
 check "2 failed payment" 'has 支付失败 && [ "$(q "SELECT SUM(Paymentstatus) FROM OrderList")" = 0 ]'
 post 5 O3 20
