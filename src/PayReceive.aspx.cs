@@ -177,7 +177,7 @@ public partial class PayReceive : System.Web.UI.Page
     {
         if (mod.Ordertype == 5)
         {
-            Response.Redirect("~/Plugins/Domain/DomReg2.aspx?OrderNo=" + mod.OrderNo);
+            Response.Redirect("~/Plugins/Domain/DomReg2.aspx?OrderNo=" + mod.OrderNo, false);
             return;
         }
         if (mod.Ordertype == 7)
@@ -188,7 +188,7 @@ public partial class PayReceive : System.Web.UI.Page
         }
         if (mod.Ordertype == 6)
         {
-            Response.Redirect("~/Plugins/Domain/ChargePurse.aspx?OrderNo=" + mod.OrderNo);
+            Response.Redirect("~/Plugins/Domain/ChargePurse.aspx?OrderNo=" + mod.OrderNo, false);
             return;
         }
         if (mod.Ordertype == 9)

@@ -44,7 +44,7 @@ check "5 repeated notice" '[ "$(q "SELECT DummyPurse,UserPoint,(SELECT COUNT(*) 
 post 8 O8 20
 check "8 domain order" 'grep -q "^Location: .*/Plugins/Domain/DomReg2.aspx?OrderNo=O8" "$tmp/head"'
 post 9 O9 20
-check "9 purse charge" 'grep -q "^Location: .*/Plugins/Domain/ChargePurse.aspx?OrderNo=O9" "$tmp/head"'
+check "9 purse charge" 'grep -q "^Location: .*/Plugins/Domain/ChargePurse.aspx?OrderNo=O9" "$tmp/head" && [ "$(q "SELECT COUNT(*) FROM Order_PayLog WHERE OrderID IN(8,9)")" = 2 ]'
 post 10 O10 20
 check "10 services started" 'has ViewHave.aspx && months 20 2'
 post 11 O11 20
