@@ -53,7 +53,6 @@ public partial class PayReceive : System.Web.UI.Page
         v_moneytype = Request.Form["v_moneytype"];
         remark1 = Request.Form["remark1"];
         remark2 = Request.Form["remark2"];
-        int payid = DataConverter.CLng(Request.QueryString["PayID"]);
         M_Payment mpay = bpayment.SelReturnModel(Convert.ToInt32(Request.QueryString["PayID"]));
         M_PayPlat mpf = new M_PayPlat();
         if (mpay != null)
