@@ -29,7 +29,7 @@ public partial class PayReceive : System.Web.UI.Page
     B_User buser = new B_User();
     B_OrderList orderBll = new B_OrderList();
     B_CartPro cartBll = new B_CartPro();
-    private B_PayPlat bll = new B_PayPlat();
+    private B_PayPlat payPlatBll = new B_PayPlat();
     protected string v_oid;                    //订单号码,无网银返回
     protected string v_pstatus;            //返回状态码（20支付成功 30支付失败）
     protected string v_pstring;              //返回信息说明（例如成功000，具体见支付失败代码）
@@ -57,7 +57,7 @@ public partial class PayReceive : System.Web.UI.Page
         M_PayPlat mpf = new M_PayPlat();
         if (mpay != null)
         {
-            mpf = bll.GetPayPlatByid(mpay.PayPlatID);
+            mpf = payPlatBll.GetPayPlatByid(mpay.PayPlatID);
             if (mpf != null)
             {
                 if (mpf.PayPlatID > 0)
