@@ -88,7 +88,7 @@ public partial class PayReceive : System.Web.UI.Page
                         }
                         orderBll.UpOrderinfo(content, boid);
                     }
-                    tip.Text = (v_oid + "已成功付款!");
+                    tip.Text = v_oid + "已成功付款!";
                 }
                 else
                 {
@@ -103,7 +103,7 @@ public partial class PayReceive : System.Web.UI.Page
                             buserorderlist.UpOrderinfo(content, boid);
                         }
 
-                        tip.Text = (v_oid + "已成功付款!");
+                        tip.Text = v_oid + "已成功付款!";
                     }
                 }
                 //修改支付方式
@@ -150,7 +150,7 @@ public partial class PayReceive : System.Web.UI.Page
                                 int id = DataConverter.CLng(srdt.Rows[0]["id"]);
                                 M_OrderList olistmod = orderBll.SelReturnModel(id);
                                 paylogMod.PayMoney = olistmod.Ordersamount;
-                                paylogMod.Remind = ("商城订单" + olistmod.OrderNo + "购买生效");
+                                paylogMod.Remind = "商城订单" + olistmod.OrderNo + "购买生效";
                                 paylogMod.UserID = olistmod.Userid;
                                 paylogMod.OrderID = olistmod.id;
                                 FinalStep(olistmod);
@@ -204,7 +204,7 @@ public partial class PayReceive : System.Web.UI.Page
                 selcart.EndTime = DateTime.Now;
             selcart.EndTime = bpro.GetEndTime(model, cart.Pronum, selcart.EndTime);
             cartBll.UpdateByID(selcart);
-            paylogMod.Remind = ("为" + mod.Ordermessage + "订单续费(购物车)");
+            paylogMod.Remind = "为" + mod.Ordermessage + "订单续费(购物车)";
             remindHtml.Text = "<span>付款成功--></span><a style='color:red;' href='/Plugins/Domain/ViewHave.aspx' title='已购服务'>点击查看已购服务</a><br />";
             return;
         }
